@@ -10,6 +10,7 @@ using HarmonyLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.TextCore.LowLevel;
+using UnityEngine.TextCore;
 
 namespace ExocolonistJapanesePatch
 {
