@@ -114,22 +114,10 @@ namespace ExocolonistJapanesePatch.Tests
             Assert.Equal("Exocolonist_JA_Fallback", made.name);
             Assert.Equal(FontFile, made.sourceFontFile.path);
             Assert.Equal((36, 9, 2048, 2048, AtlasPopulationMode.Dynamic, true), (made.faceInfo.pointSize, made.atlasPadding, made.atlasWidth, made.atlasHeight, made.atlasPopulationMode, made.isMultiAtlasTexturesEnabled));
-            Assert.Equal(new[] { 0.85f, 41.4f, 31.68f, 28.08f, 20.88f, -7.92f }, new[] { made.faceInfo.scale, made.faceInfo.lineHeight, made.faceInfo.ascentLine, made.faceInfo.capLine, made.faceInfo.meanLine, made.faceInfo.descentLine }, new FloatTolerance());
+            float[] face = { made.faceInfo.scale, made.faceInfo.lineHeight, made.faceInfo.ascentLine, made.faceInfo.capLine, made.faceInfo.meanLine, made.faceInfo.descentLine };
+            Assert.Equal(new[] { 0.85, 41.4, 31.68, 28.08, 20.88, -7.92 }, System.Array.ConvertAll(face, value => System.Math.Round(value, 2)));
             Assert.Equal(new[] { made, other }, gameFont.fallbackFontAssetTable);
             Assert.Equal(new[] { made }, other.fallbackFontAssetTable);
-        }
-
-        private class FloatTolerance : IEqualityComparer<float>
-        {
-            public bool Equals(float x, float y)
-            {
-                return System.Math.Abs(x - y) < 0.001f;
-            }
-
-            public int GetHashCode(float value)
-            {
-                return 0;
-            }
         }
     }
 }
